@@ -1,10 +1,7 @@
 // The start: plays the host's part and no more (the game's race and vehicle, BepInEx's call of Load(),
 // Unity's frames) and reads the shared-memory block back by name, as a telemetry reader would.
-using System.IO.MemoryMappedFiles;
-using System.Runtime.InteropServices;
 using Drift19;
 using TELRODOR.Drift21;
-using TELRODOR.Drift21.TelemetryExport;
 using UnityEngine;
 using VehiclePhysics;
 
@@ -45,17 +42,7 @@ Print("Vehicle gone");
 
 static void Print(string title)
 {
-    int size = Marshal.SizeOf<Drift21Telemetry>();
-    var bytes = new byte[size];
-    using (var block = MemoryMappedFile.OpenExisting(Constants.MMFname))
-    using (var view = block.CreateViewStream(0, size))
-    {
-        view.Read(bytes, 0, size);
-    }
-
-    var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-    var t = Marshal.PtrToStructure<Drift21Telemetry>(handle.AddrOfPinnedObject());
-    handle.Free();
+    var t = BlockReader.Read();
     var v = t.VehicleInfos;
     Console.WriteLine($"{title}: Running {t.Running}, LastUpdated {new DateTime(t.LastUpdated):HH:mm:ss.fff}, " +
         $"vehicle '{t.RaceConfig.VehicleTypeName}', rpm {t.RaceTelemetry.EngineRpm}, gear {t.RaceTelemetry.TransmissionGear}, " +
