@@ -119,12 +119,12 @@ public class PluginTests : IDisposable
         PlayerLoop.Run(2);
         var infos = BlockReader.Read().VehicleInfos;
         Assert.Equal((1f, 0f, 0.25f, 1.5f), (infos.Throttle, infos.Brake, infos.Cluth, infos.Handbrake));
-        Assert.Equal((true, false, false, false), (infos.IsEngineWorking, infos.IsEngineStalled, infos.IsEngineRunning, infos.HandbrakeEnabled));
+        Assert.Equal((true, false, true, false), (infos.IsEngineWorking, infos.IsEngineStalled, infos.IsEngineRunning, infos.HandbrakeEnabled));
 
         (inputs[8], engine[2]) = (537169, 1);
         PlayerLoop.Run(2);
         infos = BlockReader.Read().VehicleInfos;
-        Assert.Equal((true, true, true, true), (infos.IsEngineWorking, infos.IsEngineStalled, infos.IsEngineRunning, infos.HandbrakeEnabled));
+        Assert.Equal((true, true, false, true), (infos.IsEngineWorking, infos.IsEngineStalled, infos.IsEngineRunning, infos.HandbrakeEnabled));
     }
 
     [Fact]

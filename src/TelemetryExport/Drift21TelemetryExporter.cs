@@ -108,7 +108,7 @@ public class Drift21TelemetryExporter
         this.drift21Telemetry.VehicleInfos.Brake = brake;
         this.drift21Telemetry.VehicleInfos.Cluth = cluth;
         this.drift21Telemetry.VehicleInfos.Handbrake = handbrake;
-        this.drift21Telemetry.VehicleInfos.IsEngineRunning = enabled && crashed;
+        this.drift21Telemetry.VehicleInfos.IsEngineRunning = enabled && !crashed;
         this.drift21Telemetry.VehicleInfos.IsEngineWorking = enabled;
         this.drift21Telemetry.VehicleInfos.IsEngineStalled = crashed;
         this.drift21Telemetry.VehicleInfos.HandbrakeEnabled = handbrakeValue > 744f;
