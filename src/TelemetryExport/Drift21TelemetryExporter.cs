@@ -121,7 +121,7 @@ public class Drift21TelemetryExporter
 
         int size = Marshal.SizeOf<Drift21Telemetry>();
 
-        this.accessor.Write(4, true);
+        this.accessor.Write(8, true);
         this.stream.Write(this.StructureToByteArray(this.drift21Telemetry), 0, size);
     }
 
