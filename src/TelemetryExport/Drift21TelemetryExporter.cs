@@ -90,19 +90,19 @@ public class Drift21TelemetryExporter
 
         // These are raw integer slots of the vehicle data. Indices 0 and 2 are the blocks read
         // below.
-        var byteA = vehicle.data.m_data[0];
-        var byteC = vehicle.data.m_data[2];
-        var enabled = byteC[3] == 1;
-        var crashed = byteC[2] == 1;
+        var inputs = vehicle.data.m_data[0];
+        var engine = vehicle.data.m_data[2];
+        var enabled = engine[3] == 1;
+        var crashed = engine[2] == 1;
         // InverseLerp over 0..1 clamps the result, for example 12000 / 10000 = 1.2 becomes 1, and
         // a negative value becomes 0.
-        var throttle = Mathf.InverseLerp(0, 1, byteA[1] / 10000f);
-        var brake = Mathf.InverseLerp(0, 1, byteA[2] / 10000f);
-        var cluth = Mathf.InverseLerp(0, 1, byteA[4] / 10000f);
+        var throttle = Mathf.InverseLerp(0, 1, inputs[1] / 10000f);
+        var brake = Mathf.InverseLerp(0, 1, inputs[2] / 10000f);
+        var cluth = Mathf.InverseLerp(0, 1, inputs[4] / 10000f);
 
         // This one is not clamped, for example 5000 becomes 0.5, but 15000 would become 1.5.
-        var handbrake = byteA[3] / 10000f;
-        var handbrakeValue = (byteA[8]) / 722f;
+        var handbrake = inputs[3] / 10000f;
+        var handbrakeValue = (inputs[8]) / 722f;
 
         this.drift21Telemetry.VehicleInfos.Throttle = throttle;
         this.drift21Telemetry.VehicleInfos.Brake = brake;
