@@ -93,7 +93,7 @@ public class Drift21TelemetryExporter
         var inputs = vehicle.data.m_data[0];
         var engine = vehicle.data.m_data[2];
         var enabled = engine[3] == 1;
-        var crashed = engine[2] == 1;
+        var stalled = engine[2] == 1;
         // InverseLerp over 0..1 clamps the result, for example 12000 / 10000 = 1.2 becomes 1, and
         // a negative value becomes 0.
         var throttle = Mathf.InverseLerp(0, 1, inputs[1] / 10000f);
@@ -108,9 +108,9 @@ public class Drift21TelemetryExporter
         this.drift21Telemetry.VehicleInfos.Brake = brake;
         this.drift21Telemetry.VehicleInfos.Cluth = cluth;
         this.drift21Telemetry.VehicleInfos.Handbrake = handbrake;
-        this.drift21Telemetry.VehicleInfos.IsEngineRunning = enabled && !crashed;
+        this.drift21Telemetry.VehicleInfos.IsEngineRunning = enabled && !stalled;
         this.drift21Telemetry.VehicleInfos.IsEngineWorking = enabled;
-        this.drift21Telemetry.VehicleInfos.IsEngineStalled = crashed;
+        this.drift21Telemetry.VehicleInfos.IsEngineStalled = stalled;
         this.drift21Telemetry.VehicleInfos.HandbrakeEnabled = handbrakeValue > 744f;
     }
 
