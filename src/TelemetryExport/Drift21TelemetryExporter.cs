@@ -28,7 +28,7 @@ public class Drift21TelemetryExporter
 
         // CreateOrOpen reuses an existing block of this name if a reader created it first.
         mmf = MemoryMappedFile.CreateOrOpen(Constants.MMFname, size, MemoryMappedFileAccess.ReadWrite);
-        stream = mmf.CreateViewStream(0, Marshal.SizeOf<Drift21Telemetry>());
+        stream = mmf.CreateViewStream(0, size);
         accessor = mmf.CreateViewAccessor(0, size, MemoryMappedFileAccess.Write);
 
         // Readers see a zeroed, not-running snapshot as soon as the exporter exists.
@@ -102,7 +102,7 @@ public class Drift21TelemetryExporter
 
         // This one is not clamped, for example 5000 becomes 0.5, but 15000 would become 1.5.
         var handbrake = inputs[3] / 10000f;
-        var handbrakeValue = (inputs[8]) / 722f;
+        var handbrakeValue = inputs[8] / 722f;
 
         this.drift21Telemetry.VehicleInfos.Throttle = throttle;
         this.drift21Telemetry.VehicleInfos.Brake = brake;
