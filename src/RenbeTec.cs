@@ -102,7 +102,7 @@ public class RenbeTec : BasePlugin
             // The notice shows only for the first 15 seconds after Initialize.
             if ((DateTime.Now - StartDate).TotalSeconds < 15)
             {
-                GUI.Label(new Rect(10, 10, 200, 40), $"TELRODOR telemetry plugin running.");
+                GUI.Label(new Rect(10, 10, 200, 40), "TELRODOR telemetry plugin running.");
             }
         }
 
